@@ -1,0 +1,243 @@
+using DraneVo;
+using UnityEngine;
+
+namespace Belderix.AI
+{
+    /// <summary>
+    /// Sets the Animator parameters and layer weights. The animator field is never assigned in this
+    /// class, so a subclass must set it.
+    /// </summary>
+    public class AnimatorAI : MonoBehaviour, AnimtorInterface
+    {
+        private Transform headBone;
+        private Transform chestBone;
+        private Transform spineBone;
+        protected Animator animator;
+
+        private const string strafeAmmountString = "StrafeAmt";
+        /// <summary>
+        /// float
+        /// </summary>
+        private const string moveXString = "MoveX";
+        /// <summary>
+        /// float
+        /// </summary>
+        private const string moveYString = "MoveY";
+        /// <summary>
+        /// int
+        /// </summary>
+        private const string moveDirectionString = "MoveDir";
+        /// <summary>
+        /// int
+        /// </summary>
+        private const string proneTransitionString = "ProneTransition";
+        /// <summary>
+        /// float
+        /// </summary>
+        private const string swimgString = "SwimBlend";
+        /// <summary>
+        /// int
+        /// </summary>
+        private const string moveStateString = "MoveState";
+        /// <summary>
+        /// float
+        /// </summary>
+        private const string forwardSpeedString = "ForwardSpeed";
+        /// <summary>
+        /// bool
+        /// </summary>
+        private const string shotgunAnimString = "ShotgunAnim";
+        /// <summary>
+        /// bool
+        /// </summary>
+        private const string offHandMeleeBashString = "OffhandMeleeBash";
+        /// <summary>
+        /// int
+        /// </summary>
+        private const string armsStateString = "ArmsState";
+        /// <summary>
+        /// Action
+        /// </summary>
+        private const string pulleString = "Pull";
+        /// <summary>
+        /// Action
+        /// </summary>
+        private const string throwString = "Throw";
+        /// <summary>
+        /// Action
+        /// </summary>
+        private const string fireString = "Fire";
+        /// <summary>
+        /// int
+        /// </summary>
+        private const string weaponTypeString = "WeaponType";
+        /// <summary>
+        /// bool
+        /// </summary>
+        private const string rpgString = "RPG";
+
+        /// <summary>
+        /// Used as a trigger.
+        /// </summary>
+        private const string equipWeaponString = "EquipWeapon";
+        /// <summary>
+        /// Used as a trigger.
+        /// </summary>
+        private const string onHitString = "OnHit";
+        
+        private int currentLayerIndex;
+        /// <summary>
+        /// Layer indices must match the Animator Controller's layer order.
+        /// </summary>
+        private const int armsLayerId = 1;
+        private const int upperBodyLayerId = 2;
+        private const float dampTime = 0.4f;
+
+        public void OnHit()
+        {
+            animator.SetTrigger(onHitString);
+        }
+
+        public void EquipWeapon()
+        {
+            animator.SetTrigger(equipWeaponString);
+        }
+
+        public void SetHeadEulerAngle(Vector3 eularAngle)
+        {
+            if (headBone)
+                headBone.eulerAngles = eularAngle;
+        }
+
+        public void SetChestRotation(Quaternion rotation)
+        {
+            if (chestBone)
+                chestBone.rotation = rotation;
+        }
+
+        public void SetSpineEulerAngle(Vector3 eularAngle)
+        {
+            if (spineBone)
+                spineBone.eulerAngles = eularAngle;
+        }
+
+        public void ThrowGrenade()
+        {
+            SetUpperBodyLayer(1);
+            animator.SetTrigger(throwString);
+        }
+
+        public void Pull()
+        {
+            animator.SetTrigger(pulleString);
+        }
+
+        public void Fire()
+        {
+            ArmsState(2);
+            animator.SetTrigger(fireString);
+        }
+
+        public void WeaponType(int index)
+        {
+            animator.SetInteger(weaponTypeString, index);
+        }
+        
+        public void StrafeAmmount(float ammount)
+        {
+            animator.SetFloat(strafeAmmountString, ammount, dampTime, Time.deltaTime);
+        }
+
+        public void Move(float x, float y)
+        {
+            animator.SetFloat(moveXString, x);
+            animator.SetFloat(moveYString, y);
+        }
+
+        public void MoveState(int stateId)
+        {
+            animator.SetInteger(moveStateString, stateId);
+        }
+
+        public void MoveDirection(int index)
+        {
+            animator.SetInteger(moveDirectionString, index);
+        }
+
+        public void ForwardSpeed(float speed)
+        {
+            animator.SetFloat(forwardSpeedString, speed);
+        }
+
+        public void ProneTransition(int transitionID)
+        {
+            animator.SetInteger(proneTransitionString, transitionID);
+        }
+
+        public void ArmsState(int index)
+        {
+            animator.SetInteger(armsStateString, index);
+        }
+
+        public void Swim(float blendValue)
+        {
+            animator.SetFloat(swimgString, blendValue);
+        }
+
+        public void ShotgunAnimation(bool isTrue)
+        {
+            animator.SetBool(shotgunAnimString, isTrue);
+        }
+
+        public void OffHandMeleeBash(bool isTrue)
+        {
+            animator.SetBool(offHandMeleeBashString, isTrue);
+        }
+
+        public void RpgAnimation(bool isPlay)
+        {
+            animator.SetBool(rpgString, isPlay);
+        }
+
+        public void SetArmsLayer(float index)
+        {
+            animator.SetLayerWeight(armsLayerId, index);
+        }
+
+        public void SetUpperBodyLayer(float index)
+        {
+            animator.SetLayerWeight(upperBodyLayerId, index);
+        }
+
+        /// <summary>
+        /// StopCoroutine with a new iterator instance does not stop the running one.
+        /// </summary>
+        public void LerpArmsLayer()
+        {
+            currentLayerIndex = armsLayerId;
+            StopCoroutine(LerpLayerValue());
+            StartCoroutine(LerpLayerValue());
+        }
+
+        /// <summary>
+        /// Both loops run within a single frame before the yield, so the arms layer weight ends
+        /// near 0 and is not blended over time. SelectWeapon sets the weight to 1 right after
+        /// calling this.
+        /// </summary>
+        private System.Collections.IEnumerator LerpLayerValue()
+        {
+            for (var a = 0f; a <= 1; a += Time.deltaTime / 20f)
+            {
+                animator.SetLayerWeight(currentLayerIndex, a);
+            }
+
+            for (var a = 1f; a >= 0; a -= Time.deltaTime / 2f)
+            {
+                animator.SetLayerWeight(currentLayerIndex, a);
+            }
+
+            yield return null;
+            StopCoroutine(LerpLayerValue());
+        }
+    }
+}
