@@ -136,6 +136,7 @@ namespace Belderix.AI
                 agentOffsetValue = agent.baseOffset;
             if (capsuleCollider)
                 colliderHeightValue = capsuleCollider.height;
+            StartAI();
         }
 
         protected abstract void StartAI();

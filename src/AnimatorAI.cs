@@ -9,9 +9,9 @@ namespace Belderix.AI
     /// </summary>
     public class AnimatorAI : MonoBehaviour, AnimtorInterface
     {
-        private Transform headBone;
-        private Transform chestBone;
-        private Transform spineBone;
+        [SerializeField] private Transform headBone;
+        [SerializeField] private Transform chestBone;
+        [SerializeField] private Transform spineBone;
         protected Animator animator;
 
         private const string strafeAmmountString = "StrafeAmt";
