@@ -1,5 +1,6 @@
 // The start: plays the engine's part for one scene. The player walks up to the enemy, and from 10 s
-// on the player's gun hits the enemy's head every 3 s, from afar at first, until it dies. Prints what the enemy does.
+// on the player's gun hits the enemy's head every 3 s, from afar at first, until it dies. Prints
+// what the enemy does.
 using System;
 using Belderix.AI;
 using Belderix.FPS;
