@@ -116,6 +116,7 @@ namespace Belderix.AI
         /// of it.
         /// </summary>
         private float agentOffsetValue = 0;
+        private IEnumerator crouchAction;
         #endregion
         
 
@@ -203,14 +204,15 @@ namespace Belderix.AI
         }
 
         /// <summary>
-        /// This StopCoroutine by name does not stop routines started from an IEnumerator, so two
-        /// crouch lerps can overlap and fight over the same value.
+        /// Stops the running crouch lerp before it starts a new one, so two never overlap.
         /// </summary>
         public void Crouch(bool _crouch)
         {
             isCrouch = _crouch;
-            StopCoroutine("CrouchAction");
-            StartCoroutine(CrouchAction(0.3f, isCrouch));
+            if (crouchAction != null)
+                StopCoroutine(crouchAction);
+            crouchAction = CrouchAction(0.3f, isCrouch);
+            StartCoroutine(crouchAction);
             if (isCrouch)
             {
                 MoveState(2);
@@ -224,14 +226,14 @@ namespace Belderix.AI
 
         /// <summary>
         /// Over 0.3 s this lowers the agent base offset to half, e.g. 1.0 to 0.5. With the agent
-        /// off it shrinks the collider instead. The lerp stops just short of t = 1, so the end
-        /// value is not set exactly.
+        /// off it shrinks the collider instead. The last step reaches t = 1 and sets the end value.
         /// </summary>
         private IEnumerator CrouchAction(float time, bool isCrouch)
         {
             var elapsedTime = 0f;
             while (elapsedTime < time)
             {
+                elapsedTime += Time.deltaTime;
                 if (agent && agent.enabled)
                 {
                     if (isCrouch)
@@ -258,7 +260,6 @@ namespace Belderix.AI
                     }
                 }
 
-                elapsedTime += Time.deltaTime;
                 yield return new WaitForEndOfFrame();
             }
 
@@ -267,8 +268,8 @@ namespace Belderix.AI
 
         /// <summary>
         /// The weapon is swapped at once, but it is shown and alertDistance is updated only after
-        /// weaponSwitchTime. All heavy weapons are hidden first so that only the chosen one stays
-        /// visible.
+        /// weaponSwitchTime. All heavy weapons and the weapon held before are hidden first so that
+        /// only the chosen one stays visible.
         /// </summary>
         private IEnumerator SelectWeapon(Weapon _currentWeapon)
         {
@@ -281,6 +282,8 @@ namespace Belderix.AI
                 foreach (var weapon in heavyWeapons)
                     if (weapon != null && weapon.gameObject.activeInHierarchy)
                         weapon.gameObject.SetActive(false);
+                if (prevWeapon)
+                    prevWeapon.gameObject.SetActive(false);
 
                 yield return new WaitForSeconds(weaponSwitchTime);
                 alertDistance = currentWeapon.range;

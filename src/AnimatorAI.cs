@@ -86,6 +86,7 @@ namespace Belderix.AI
         private const string onHitString = "OnHit";
         
         private int currentLayerIndex;
+        private System.Collections.IEnumerator layerLerp;
         /// <summary>
         /// Layer indices must match the Animator Controller's layer order.
         /// </summary>
@@ -210,30 +211,34 @@ namespace Belderix.AI
         }
 
         /// <summary>
-        /// StopCoroutine with a new iterator instance does not stop the running one.
+        /// Stops the running blend before it starts a new one.
         /// </summary>
         public void LerpArmsLayer()
         {
             currentLayerIndex = armsLayerId;
-            StopCoroutine(LerpLayerValue());
-            StartCoroutine(LerpLayerValue());
+            if (layerLerp != null)
+                StopCoroutine(layerLerp);
+            layerLerp = LerpLayerValue();
+            StartCoroutine(layerLerp);
         }
 
         /// <summary>
-        /// Both loops run within a single frame before the yield, so the arms layer weight ends
-        /// near 0 and is not blended over time. SelectWeapon sets the weight to 1 right after
-        /// calling this.
+        /// Blends the layer weight one step a frame: up from 0 to 1 over 20 s, then down to 0 over
+        /// 2 s. SelectWeapon sets the weight to 1 right after calling this, which holds until the
+        /// next frame's step.
         /// </summary>
         private System.Collections.IEnumerator LerpLayerValue()
         {
             for (var a = 0f; a <= 1; a += Time.deltaTime / 20f)
             {
                 animator.SetLayerWeight(currentLayerIndex, a);
+                yield return null;
             }
 
             for (var a = 1f; a >= 0; a -= Time.deltaTime / 2f)
             {
                 animator.SetLayerWeight(currentLayerIndex, a);
+                yield return null;
             }
 
             yield return null;

@@ -18,10 +18,11 @@ namespace Belderix.AI
 
         /// <summary>
         /// The bullet disables itself after its life in seconds, which suits pooled reuse; each
-        /// enable schedules a new timeout.
+        /// enable cancels the timeout still pending from an earlier use and schedules a new one.
         /// </summary>
         private void OnEnable()
         {
+            CancelInvoke("DeActive");
             Invoke("DeActive", life);
         }
 

@@ -248,6 +248,8 @@ public class JobTests
         Assert.Equal(State.Death, Enemy.currentState);
         Assert.False(scene.covers[2].inCover);
 
+        // The agent takes up the crouch's last base offset in the next frame.
+        EngineLoop.Frame();
         var position = Enemy.transform.position;
         var rounds = scene.mp5.bulletLeft;
         EngineLoop.Run(5);
@@ -268,6 +270,9 @@ public class JobTests
         Assert.True(scene.animator.GetBool("RPG"));
         Assert.Equal(0.75f, scene.animator.GetLayerWeight(2));
         Assert.InRange(scene.animator.GetFloat("StrafeAmt"), 0.01f, 0.99f);
+        Enemy.LerpArmsLayer();
+        EngineLoop.Run(0.5f);
+        Assert.InRange(scene.animator.GetLayerWeight(1), 0.02f, 0.03f);
 
         Enemy.SetHeadEulerAngle(new Vector3(0, 90, 0));
         Enemy.SetSpineEulerAngle(new Vector3(-90, 0, 0));

@@ -17,6 +17,8 @@ namespace UnityEngine
             public MonoBehaviour owner;
             public IEnumerator body;
             public float resumeTime;
+            /// <summary>The method an Invoke call waits to call; null for a coroutine.</summary>
+            public string invoke;
         }
 
         /// <summary>Empties the scene and sets the clock back, for a new scene.</summary>

@@ -59,14 +59,14 @@ namespace UnityEngine
             return component;
         }
 
-        /// <summary>Deactivating stops the coroutines and Invoke calls of what it hides.</summary>
+        /// <summary>Deactivating stops the coroutines, not the Invoke calls, of what it hides.</summary>
         public void SetActive(bool value)
         {
             if (activeSelf == value)
                 return;
             activeSelf = value;
             if (!value)
-                EngineLoop.routines.RemoveAll(r => !r.owner.gameObject.activeInHierarchy);
+                EngineLoop.routines.RemoveAll(r => r.invoke == null && !r.owner.gameObject.activeInHierarchy);
             else if (activeInHierarchy)
                 foreach (var behaviour in components.OfType<Behaviour>().Where(b => b.enabled).ToArray())
                     EngineLoop.Call(behaviour, "OnEnable");
@@ -103,7 +103,10 @@ namespace UnityEngine
         }
 
         public void StopAllCoroutines() => EngineLoop.routines.RemoveAll(r => r.owner == this);
-        public void Invoke(string methodName, float time) => StartCoroutine(InvokeAfter(methodName, time));
+        public void Invoke(string methodName, float time) =>
+            EngineLoop.Step(new EngineLoop.Routine { owner = this, body = InvokeAfter(methodName, time), invoke = methodName });
+
+        public void CancelInvoke(string methodName) => EngineLoop.routines.RemoveAll(r => r.owner == this && r.invoke == methodName);
 
         private IEnumerator InvokeAfter(string methodName, float time)
         {
