@@ -143,7 +143,7 @@ namespace Belderix.AI
         protected abstract void StartAI();
 
         /// <summary>
-        /// The heavy weapon index is the enum value minus 2, so with Pistol at 2 it maps to
+        /// The heavy weapon index is the enum value minus Pistol's, so Pistol maps to
         /// heavyWeapons[0]; the heavyWeapons list must follow the enum order.
         /// </summary>
         private void StartGun()
@@ -161,8 +161,7 @@ namespace Belderix.AI
                 case Belderix.AI.WeaponType.MP5:
                 case Belderix.AI.WeaponType.AK47:
                 case Belderix.AI.WeaponType.M4:
-                    // GetHashCode on an enum returns its underlying int value.
-                    var index = startWeapon.GetHashCode() - 2;
+                    var index = startWeapon - Belderix.AI.WeaponType.Pistol;
                     // Falls back to the knife when the list is shorter than the index, e.g. M4
                     // with only three heavy weapons.
                     if (heavyWeapons.Count > index)
@@ -404,7 +403,7 @@ namespace Belderix.AI
         /// </summary>
         protected CoverPoint GetCoverPoint()
         {
-            var cols = Physics.OverlapSphere(transform.position, coverRadius, (int) coverLayerMask);
+            var cols = Physics.OverlapSphere(transform.position, coverRadius, coverLayerMask);
             print("Lenght" + cols.Length);
             for (var i = 0; i < cols.Length; i++)
             {
@@ -457,8 +456,7 @@ namespace Belderix.AI
                 return point;
             }
 
-            point = Vector3.zero;
-            return point;
+            return Vector3.zero;
         }
         
         /// <summary>

@@ -1,8 +1,8 @@
 namespace Belderix.AI
 {
     /// <summary>
-    /// Pistol must stay at 2: AI.StartGun maps it to heavyWeapons[0] and the later types to the
-    /// heavy weapons after it.
+    /// AI.StartGun maps Pistol to heavyWeapons[0] and the later types to the heavy weapons after
+    /// it.
     /// </summary>
     public enum WeaponType
     {
