@@ -200,14 +200,14 @@ namespace Belderix.AI
             animator.SetBool(rpgString, isPlay);
         }
 
-        public void SetArmsLayer(float index)
+        public void SetArmsLayer(float weight)
         {
-            animator.SetLayerWeight(armsLayerId, index);
+            animator.SetLayerWeight(armsLayerId, weight);
         }
 
-        public void SetUpperBodyLayer(float index)
+        public void SetUpperBodyLayer(float weight)
         {
-            animator.SetLayerWeight(upperBodyLayerId, index);
+            animator.SetLayerWeight(upperBodyLayerId, weight);
         }
 
         /// <summary>
